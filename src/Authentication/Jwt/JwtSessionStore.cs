@@ -1,0 +1,55 @@
+using System.IdentityModel.Tokens.Jwt;
+using GallaTor.Domain.Authentication.DTOs;
+
+namespace GallaTor.Net.Http.Authentication.Jwt
+{
+    /// <summary>
+    /// Holds the single session: the endpoint, the login request used to obtain the token, and the
+    /// parsed token. Registered as a singleton, so its state outlives each client.
+    /// </summary>
+    internal class JwtSessionStore
+    {
+        private string _loginEndpoint;
+        private JwtSecurityToken _token;
+        private LoginRequest _loginRequest;
+
+        public string LoginEndpoint => _loginEndpoint;
+        public JwtSecurityToken Token => _token;
+        public LoginRequest LoginRequest => _loginRequest;
+
+        /// <summary>
+        /// True when no token is held, or when the token expires within the given number of minutes
+        /// from now.
+        /// </summary>
+        public bool IsTokenExpired(int minutesBeforeExpirationTrigger)
+        {
+            if (_token == null)
+                return true;
+
+            // ValidTo is in UTC; it is converted to local time to compare it with DateTime.Now.
+            var expiry = _token.ValidTo.ToLocalTime();
+
+            return DateTime.Now.AddMinutes(minutesBeforeExpirationTrigger) > expiry;
+        }
+
+        public void StoreSession(string loginEndpoint, LoginRequest loginRequest, string token)
+        {
+            _loginEndpoint = loginEndpoint;
+            // Parses the raw string; a malformed token throws here, after the endpoint is already
+            // overwritten.
+            _token = new JwtSecurityToken(token);
+            _loginRequest = loginRequest;
+        }
+
+        /// <summary>
+        /// Resets to the logged-out state; IsLoggedIn turns false and IsTokenExpired returns true
+        /// afterwards.
+        /// </summary>
+        public void ClearSession()
+        {
+            _loginEndpoint = string.Empty;
+            _token = null!;
+            _loginRequest = null!;
+        }
+    }
+}
