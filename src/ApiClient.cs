@@ -221,7 +221,7 @@ namespace GallaTor.Net.Http
         {
             ArgumentNullException.ThrowIfNull(apiCall);
 
-            ApiJsonResponse<TResponse> response = await this.InternalRequestJsonAsync(apiCall);
+            ApiJsonResponse<TResponse> response = await this.InternalRequestJsonAsync<TRequest, TResponse>(apiCall);
             return response;
         }
 
@@ -231,7 +231,7 @@ namespace GallaTor.Net.Http
         {
             ArgumentNullException.ThrowIfNull(apiCall);
 
-            ApiJsonResponse<TResponse> response = await this.InternalRequestJsonAsync(apiCall, onError);
+            ApiJsonResponse<TResponse> response = await this.InternalRequestJsonAsync<TRequest, TResponse>(apiCall, onError);
             return response;
         }
 

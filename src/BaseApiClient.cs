@@ -130,7 +130,7 @@ public abstract class BaseApiClient
 	/// <exception cref="ArgumentNullException"></exception>
 	/// <exception cref="ProblemDetailsException"></exception>
 	/// <exception cref="Exception"></exception>
-	protected async Task<ApiEmptyResponse?> InternalRequestEmptyAsync(IApiCall apiCall, Action<ApiError>? onError)
+	protected async Task<ApiEmptyResponse?> InternalRequestEmptyAsync(IApiCall apiCall, Action<ApiError>? onError = null)
 	{
 		ArgumentNullException.ThrowIfNull(apiCall);
 		EndpointHelper.ThrowIfInvalid(apiCall);
@@ -186,7 +186,7 @@ public abstract class BaseApiClient
 	/// <exception cref="ArgumentNullException"></exception>
 	/// <exception cref="ProblemDetailsException"></exception>
 	/// <exception cref="Exception"></exception>
-	protected async Task<ApiEmptyResponse?> InternalRequestEmptyAsync<TRequest>(IRequestApiCall<TRequest> apiCall, Action<ApiError>? onError)
+	protected async Task<ApiEmptyResponse?> InternalRequestEmptyAsync<TRequest>(IRequestApiCall<TRequest> apiCall, Action<ApiError>? onError = null)
 	{
 		ArgumentNullException.ThrowIfNull(apiCall);
 		EndpointHelper.ThrowIfInvalid(apiCall);
@@ -242,7 +242,7 @@ public abstract class BaseApiClient
 	/// <exception cref="ArgumentNullException"></exception>
 	/// <exception cref="ProblemDetailsException"></exception>
 	/// <exception cref="Exception"></exception>
-	protected async Task<ApiStringResponse?> InternalRequestStringAsync(IApiCall apiCall, Action<ApiError>? onError)
+	protected async Task<ApiStringResponse?> InternalRequestStringAsync(IApiCall apiCall, Action<ApiError>? onError = null)
 	{
 		ArgumentNullException.ThrowIfNull(apiCall);
 		EndpointHelper.ThrowIfInvalid(apiCall);
@@ -292,7 +292,7 @@ public abstract class BaseApiClient
 	/// <exception cref="ArgumentNullException"></exception>
 	/// <exception cref="ProblemDetailsException"></exception>
 	/// <exception cref="Exception"></exception>
-	protected async Task<ApiStringResponse?> InternalRequestStringAsync<TRequest>(IRequestApiCall<TRequest> apiCall, Action<ApiError>? onError)
+	protected async Task<ApiStringResponse?> InternalRequestStringAsync<TRequest>(IRequestApiCall<TRequest> apiCall, Action<ApiError>? onError = null)
 	{
 		ArgumentNullException.ThrowIfNull(apiCall);
 		EndpointHelper.ThrowIfInvalid(apiCall);
@@ -346,7 +346,7 @@ public abstract class BaseApiClient
 	/// <exception cref="ArgumentNullException"></exception>
 	/// <exception cref="ProblemDetailsException"></exception>
 	/// <exception cref="Exception"></exception>
-	protected async Task<ApiGuidResponse?> InternalRequestGuidAsync(IApiCall apiCall, Action<ApiError>? onError)
+	protected async Task<ApiGuidResponse?> InternalRequestGuidAsync(IApiCall apiCall, Action<ApiError>? onError = null)
 	{
 		ArgumentNullException.ThrowIfNull(apiCall);
 		EndpointHelper.ThrowIfInvalid(apiCall);
@@ -396,7 +396,7 @@ public abstract class BaseApiClient
 	/// <exception cref="ArgumentNullException"></exception>
 	/// <exception cref="ProblemDetailsException"></exception>
 	/// <exception cref="Exception"></exception>
-	protected async Task<ApiGuidResponse?> InternalRequestGuidAsync<TRequest>(IRequestApiCall<TRequest> apiCall, Action<ApiError>? onError)
+	protected async Task<ApiGuidResponse?> InternalRequestGuidAsync<TRequest>(IRequestApiCall<TRequest> apiCall, Action<ApiError>? onError = null)
 	{
 		ArgumentNullException.ThrowIfNull(apiCall);
 		EndpointHelper.ThrowIfInvalid(apiCall);
@@ -451,7 +451,7 @@ public abstract class BaseApiClient
 	/// <exception cref="ArgumentNullException"></exception>
 	/// <exception cref="ProblemDetailsException"></exception>
 	/// <exception cref="Exception"></exception>
-	protected async Task<ApiJsonResponse<TResponse>?> InternalRequestJsonAsync<TResponse>(IApiCall apiCall, Action<ApiError>? onError)
+	protected async Task<ApiJsonResponse<TResponse>?> InternalRequestJsonAsync<TResponse>(IApiCall apiCall, Action<ApiError>? onError = null)
 		where TResponse : class
 	{
 		ArgumentNullException.ThrowIfNull(apiCall);
@@ -503,7 +503,7 @@ public abstract class BaseApiClient
 	/// <exception cref="ArgumentNullException"></exception>
 	/// <exception cref="ProblemDetailsException"></exception>
 	/// <exception cref="Exception"></exception>
-	protected async Task<ApiJsonResponse<TResponse>?> InternalRequestJsonAsync<TRequest, TResponse>(IRequestApiCall<TRequest> apiCall, Action<ApiError>? onError)
+	protected async Task<ApiJsonResponse<TResponse>?> InternalRequestJsonAsync<TRequest, TResponse>(IRequestApiCall<TRequest> apiCall, Action<ApiError>? onError = null)
 		where TResponse : class
 	{
 		ArgumentNullException.ThrowIfNull(apiCall);
