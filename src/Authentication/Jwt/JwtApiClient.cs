@@ -55,6 +55,16 @@ namespace GallaTor.Net.Http.Authentication.Jwt
             return _claims.TryGetValue(claimId, out var stringValue) ? stringValue : null;
         }
 
+        /// <summary>
+        /// Ends the session: the token, the saved credentials and the claims are dropped, so
+        /// IsLoggedIn turns false and GetClaim returns null.
+        /// </summary>
+        public void LogOut()
+        {
+            _jwtSessionStore.ClearSession();
+            _claims.Clear();
+        }
+
         protected override void PopulateHeaders(HttpClient httpClient)
             => base.PopulateHeaders(httpClient);
 

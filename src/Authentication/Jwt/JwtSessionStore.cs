@@ -34,10 +34,11 @@ namespace GallaTor.Net.Http.Authentication.Jwt
 
         public void StoreSession(string loginEndpoint, LoginRequest loginRequest, string token)
         {
+            // Parses the raw string first; a malformed token throws here and leaves the stored
+            // session as it was.
+            var parsedToken = new JwtSecurityToken(token);
             _loginEndpoint = loginEndpoint;
-            // Parses the raw string; a malformed token throws here, after the endpoint is already
-            // overwritten.
-            _token = new JwtSecurityToken(token);
+            _token = parsedToken;
             _loginRequest = loginRequest;
         }
 
