@@ -1,0 +1,4 @@
+/// <summary>
+/// The body of a search: {text}.
+/// </summary>
+public sealed record SearchRequest(string Text);
