@@ -1,0 +1,4 @@
+/// <summary>
+/// A note as the API sends it back.
+/// </summary>
+public sealed record Note(Guid Id, string Title, string Text);
