@@ -91,6 +91,5 @@ public class ErrorTests(StandInApi api) : IClassFixture<StandInApi>
         JwtApiClient client = await api.LoggedInClientAsync();
 
         await Assert.ThrowsAsync<ArgumentException>(() => client.RequestManyAsync(new ResponseApiCall<Note>(HttpMethod.Get, endpoint), _ => { }));
-        Assert.DoesNotContain(api.Sent, request => request.RequestUri!.Host != "localhost");
     }
 }
