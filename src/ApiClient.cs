@@ -36,12 +36,12 @@ namespace GallaTor.Net.Http
 
                 ApiStringResponse result = await RequestStringAsync(call);
 
-                // An empty string means the service answered exactly "Healthy"; any other body,
-                // including an empty or null one, is passed back to the caller as the reason it is
-                // not healthy.
+                // An empty string means the service answered exactly "Healthy"; any other body is
+                // passed back to the caller as the reason it is not healthy, and an empty or null
+                // one is replaced by a message so that it is not read as healthy.
                 if (result.Data != "Healthy")
                 {
-                    return result.Data;
+                    return string.IsNullOrEmpty(result.Data) ? "Réponse vide du service." : result.Data;
                 }
 
                 return string.Empty;

@@ -25,6 +25,14 @@ public class SettingsTests(StandInApi api) : IClassFixture<StandInApi>
     }
 
     [Fact]
+    public async Task CheckHealth_GivesAReasonWhenTheReplyIsEmpty()
+    {
+        JwtApiClient client = StandInApi.CreateClient(() => new EmptyTextHandler());
+
+        Assert.NotEmpty(await client.CheckHealth());
+    }
+
+    [Fact]
     public void ServerInformation_ComesFromTheNamedClient()
     {
         JwtApiClient client = StandInApi.CreateClient("https://127.0.0.1:5443/api/");
@@ -44,5 +52,14 @@ public class SettingsTests(StandInApi api) : IClassFixture<StandInApi>
         HttpRequestMessage sent = api.Sent.Last(request => request.RequestUri!.AbsolutePath == "/notes/search");
         Assert.Equal("2", Assert.Single(sent.Headers.GetValues("api-version")));
         Assert.Equal("trace-1", Assert.Single(sent.Headers.GetValues("X-Trace")));
+    }
+
+    /// <summary>
+    /// Answers every request 200 with an empty text/plain body.
+    /// </summary>
+    private sealed class EmptyTextHandler : HttpMessageHandler
+    {
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+            => Task.FromResult(new HttpResponseMessage { Content = new StringContent(string.Empty) });
     }
 }

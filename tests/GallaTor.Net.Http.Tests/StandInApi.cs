@@ -52,6 +52,12 @@ public sealed class StandInApi : IDisposable
     /// </summary>
     public static JwtApiClient CreateClient(string baseAddress) => Resolve(Wire(baseAddress, _ => { }));
 
+    /// <summary>
+    /// A client whose requests all get the reply that the given handler makes.
+    /// </summary>
+    public static JwtApiClient CreateClient(Func<HttpMessageHandler> answering)
+        => Resolve(Wire("http://localhost/", builder => builder.ConfigurePrimaryHttpMessageHandler(answering)));
+
     public void Dispose() => _factory.Dispose();
 
     private static ServiceProvider Wire(string baseAddress, Action<IHttpClientBuilder> configure)
@@ -63,7 +69,7 @@ public sealed class StandInApi : IDisposable
         return services.BuildServiceProvider();
     }
 
-    private static JwtApiClient Resolve(IServiceProvider provider)
+    public static JwtApiClient Resolve(IServiceProvider provider)
     {
         var client = provider.GetRequiredService<JwtApiClient>();
         client.HttpClientName = ClientName;
