@@ -1,5 +1,6 @@
 using GallaTor.Net.Http.Authentication.Jwt;
 using GallaTor.Security;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace GallaTor.Net.Http.Tests;
 
@@ -28,6 +29,18 @@ public class JwtTests(StandInApi api) : IClassFixture<StandInApi>
         Assert.Equal("admin,user", client.GetClaim(Role));
         Assert.NotNull(notes.Data);
         Assert.StartsWith("Bearer ", Authorization(api.Sent.Last(request => request.RequestUri!.AbsolutePath == "/notes")));
+    }
+
+    [Fact]
+    public async Task ClientResolvedAfterTheLogIn_ReadsTheSessionsClaims()
+    {
+        ServiceProvider provider = api.CreateProvider();
+        Assert.True(await StandInApi.Resolve(provider).LogInAsync(StandInApi.Login("alice", "alice-password"), null));
+
+        JwtApiClient later = StandInApi.Resolve(provider);
+
+        Assert.True(later.IsLoggedIn);
+        Assert.Equal("admin,user", later.GetClaim(Role));
     }
 
     [Fact]

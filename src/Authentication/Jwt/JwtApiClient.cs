@@ -20,19 +20,20 @@ namespace GallaTor.Net.Http.Authentication.Jwt
         private const int MinutesTokenExpireTrigger = 5;
         /// <summary>
         /// Resolved from the container as a singleton, so every transient client instance shares
-        /// the same token and saved credentials.
+        /// the same token, saved credentials and claims.
         /// </summary>
         private readonly JwtSessionStore _jwtSessionStore;
         /// <summary>
-        /// Claims of the current token keyed by claim type; rebuilt from scratch after each
-        /// successful login, so it never mixes claims of two tokens.
+        /// Claims of the current token keyed by claim type, held by the shared session store so a
+        /// client resolved after another logged in reads them too; rebuilt from scratch after each
+        /// successful login under a lock on the dictionary, so it never mixes claims of two tokens.
         /// </summary>
         private readonly Dictionary<ClaimId, string> _claims;
 
         public JwtApiClient(IServiceProvider serviceProvider) : base(serviceProvider)
         {
             _jwtSessionStore = serviceProvider.GetRequiredService<JwtSessionStore>();
-            _claims = [];
+            _claims = _jwtSessionStore.Claims;
         }
 
         /// <summary>
@@ -52,7 +53,8 @@ namespace GallaTor.Net.Http.Authentication.Jwt
             if (!IsLoggedIn)
                 return null;
 
-            return _claims.TryGetValue(claimId, out var stringValue) ? stringValue : null;
+            lock (_claims)
+                return _claims.TryGetValue(claimId, out var stringValue) ? stringValue : null;
         }
 
         /// <summary>
@@ -61,8 +63,11 @@ namespace GallaTor.Net.Http.Authentication.Jwt
         /// </summary>
         public void LogOut()
         {
-            _jwtSessionStore.ClearSession();
-            _claims.Clear();
+            lock (_claims)
+            {
+                _jwtSessionStore.ClearSession();
+                _claims.Clear();
+            }
         }
 
         protected override void PopulateHeaders(HttpClient httpClient)
@@ -123,20 +128,23 @@ namespace GallaTor.Net.Http.Authentication.Jwt
                 return false;
 
             // The session is stored before the claims are rebuilt, because the loop below reads
-            // the token from the store.
-            _jwtSessionStore.StoreSession(loginEndpoint, loginRequest, loginReply.Data);
-            _claims.Clear();
-
-            foreach (var claim in _jwtSessionStore.Token.Claims)
+            // the token from the store; the lock keeps concurrent logins from interleaving them.
+            lock (_claims)
             {
-                var claimId = new ClaimId(claim.Type);
+                _jwtSessionStore.StoreSession(loginEndpoint, loginRequest, loginReply.Data);
+                _claims.Clear();
 
-                // A type seen twice, e.g. two "role" claims "admin" and "user", is stored as
-                // "admin,user" instead of overwriting the first value.
-                if (_claims.ContainsKey(claimId))
-                    _claims[claimId] += "," + claim.Value;
-                else
-                    _claims[claimId] = claim.Value;
+                foreach (var claim in _jwtSessionStore.Token.Claims)
+                {
+                    var claimId = new ClaimId(claim.Type);
+
+                    // A type seen twice, e.g. two "role" claims "admin" and "user", is stored as
+                    // "admin,user" instead of overwriting the first value.
+                    if (_claims.ContainsKey(claimId))
+                        _claims[claimId] += "," + claim.Value;
+                    else
+                        _claims[claimId] = claim.Value;
+                }
             }
 
             return true;

@@ -1,11 +1,12 @@
 using System.IdentityModel.Tokens.Jwt;
 using GallaTor.Domain.Authentication.DTOs;
+using GallaTor.Security;
 
 namespace GallaTor.Net.Http.Authentication.Jwt
 {
     /// <summary>
-    /// Holds the single session: the endpoint, the login request used to obtain the token, and the
-    /// parsed token. Registered as a singleton, so its state outlives each client.
+    /// Holds the single session: the endpoint, the login request used to obtain the token, the
+    /// parsed token and its claims. Registered as a singleton, so its state outlives each client.
     /// </summary>
     internal class JwtSessionStore
     {
@@ -16,6 +17,11 @@ namespace GallaTor.Net.Http.Authentication.Jwt
         public string LoginEndpoint => _loginEndpoint;
         public JwtSecurityToken Token => _token;
         public LoginRequest LoginRequest => _loginRequest;
+
+        /// <summary>
+        /// Claims of the stored token keyed by claim type, shared by every client like the token.
+        /// </summary>
+        public Dictionary<ClaimId, string> Claims { get; } = [];
 
         /// <summary>
         /// True when no token is held, or when the token expires within the given number of minutes
