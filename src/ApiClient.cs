@@ -70,8 +70,7 @@ namespace GallaTor.Net.Http
             // the shared internal request methods can assume a call is present.
             ArgumentNullException.ThrowIfNull(apiCall);
 
-            ApiEmptyResponse response = await this.InternalRequestEmptyAsync(apiCall);
-            return response;
+            return await this.InternalRequestEmptyAsync(apiCall);
         }
 
         /// <inheritdoc cref="IApiRequests.RequestEmptyAsync(EmptyApiCall, Action{ApiError})" />
@@ -79,8 +78,7 @@ namespace GallaTor.Net.Http
         {
             ArgumentNullException.ThrowIfNull(apiCall);
 
-            ApiEmptyResponse response = await this.InternalRequestEmptyAsync(apiCall, onError);
-            return response;
+            return await this.InternalRequestEmptyAsync(apiCall, onError);
         }
 
         /// <inheritdoc cref="IApiRequests.RequestStringAsync(ResponseApiCall{string})" />
@@ -88,8 +86,7 @@ namespace GallaTor.Net.Http
         {
             ArgumentNullException.ThrowIfNull(apiCall);
 
-            ApiStringResponse response = await this.InternalRequestStringAsync(apiCall);
-            return response;
+            return await this.InternalRequestStringAsync(apiCall);
         }
 
         /// <inheritdoc cref="IApiRequests.RequestStringAsync(ResponseApiCall{string}, Action{ApiError})" />
@@ -97,8 +94,7 @@ namespace GallaTor.Net.Http
         {
             ArgumentNullException.ThrowIfNull(apiCall);
 
-            ApiStringResponse response = await this.InternalRequestStringAsync(apiCall, onError);
-            return response;
+            return await this.InternalRequestStringAsync(apiCall, onError);
         }
 
         /// <inheritdoc cref="IApiRequests.RequestGuidAsync(ResponseApiCall{Guid})" />
@@ -106,8 +102,7 @@ namespace GallaTor.Net.Http
         {
             ArgumentNullException.ThrowIfNull(apiCall);
 
-            ApiGuidResponse response = await this.InternalRequestGuidAsync(apiCall);
-            return response;
+            return await this.InternalRequestGuidAsync(apiCall);
         }
 
         /// <inheritdoc cref="IApiRequests.RequestGuidAsync(ResponseApiCall{Guid}, Action{ApiError})" />
@@ -115,8 +110,7 @@ namespace GallaTor.Net.Http
         {
             ArgumentNullException.ThrowIfNull(apiCall);
 
-            ApiGuidResponse response = await this.InternalRequestGuidAsync(apiCall, onError);
-            return response;
+            return await this.InternalRequestGuidAsync(apiCall, onError);
         }
 
         /// <inheritdoc cref="IApiRequests.RequestSingleAsync{TResponse}(ResponseApiCall{TResponse})" />
@@ -125,8 +119,7 @@ namespace GallaTor.Net.Http
         {
             ArgumentNullException.ThrowIfNull(apiCall);
 
-            ApiJsonResponse<TResponse> response = await this.InternalRequestJsonAsync<TResponse>(apiCall);
-            return response;
+            return await this.InternalRequestJsonAsync<TResponse>(apiCall);
         }
 
         /// <inheritdoc cref="IApiRequests.RequestSingleAsync{TResponse}(ResponseApiCall{TResponse}, Action{ApiError})" />
@@ -135,8 +128,7 @@ namespace GallaTor.Net.Http
         {
             ArgumentNullException.ThrowIfNull(apiCall);
 
-            ApiJsonResponse<TResponse> response = await this.InternalRequestJsonAsync<TResponse>(apiCall, onError);
-            return response;
+            return await this.InternalRequestJsonAsync<TResponse>(apiCall, onError);
         }
 
         /// <inheritdoc cref="IApiRequests.RequestManyAsync{TResponse}(ResponseApiCall{TResponse})" />
@@ -147,8 +139,7 @@ namespace GallaTor.Net.Http
 
             // The element type's call object is reused for a list reply: the body is read as a
             // read-only collection of TResponse rather than as a single TResponse.
-            ApiJsonResponse<IReadOnlyCollection<TResponse>> response = await this.InternalRequestJsonAsync<IReadOnlyCollection<TResponse>>(apiCall);
-            return response;
+            return await this.InternalRequestJsonAsync<IReadOnlyCollection<TResponse>>(apiCall);
         }
 
         /// <inheritdoc cref="IApiRequests.RequestManyAsync{TResponse}(ResponseApiCall{TResponse}, Action{ApiError})" />
@@ -157,8 +148,7 @@ namespace GallaTor.Net.Http
         {
             ArgumentNullException.ThrowIfNull(apiCall);
 
-            ApiJsonResponse<IReadOnlyCollection<TResponse>> response = await this.InternalRequestJsonAsync<IReadOnlyCollection<TResponse>>(apiCall, onError);
-            return response;
+            return await this.InternalRequestJsonAsync<IReadOnlyCollection<TResponse>>(apiCall, onError);
         }
 
         /// <inheritdoc cref="IApiRequests.RequestEmptyAsync{TRequest}(RequestApiCall{TRequest})" />
@@ -166,8 +156,7 @@ namespace GallaTor.Net.Http
         {
             ArgumentNullException.ThrowIfNull(apiCall);
 
-            ApiEmptyResponse response = await this.InternalRequestEmptyAsync(apiCall);
-            return response;
+            return await this.InternalRequestEmptyAsync(apiCall);
         }
 
         /// <inheritdoc cref="IApiRequests.RequestEmptyAsync{TRequest}(RequestApiCall{TRequest}, Action{ApiError})" />
@@ -175,8 +164,7 @@ namespace GallaTor.Net.Http
         {
             ArgumentNullException.ThrowIfNull(apiCall);
 
-            ApiEmptyResponse response = await this.InternalRequestEmptyAsync(apiCall, onError);
-            return response;
+            return await this.InternalRequestEmptyAsync(apiCall, onError);
         }
 
         /// <inheritdoc cref="IApiRequests.RequestStringAsync{TRequest}(FullApiCall{TRequest, string})" />
@@ -184,8 +172,7 @@ namespace GallaTor.Net.Http
         {
             ArgumentNullException.ThrowIfNull(apiCall);
 
-            ApiStringResponse response = await this.InternalRequestStringAsync(apiCall);
-            return response;
+            return await this.InternalRequestStringAsync(apiCall);
         }
 
         /// <inheritdoc cref="IApiRequests.RequestStringAsync{TRequest}(FullApiCall{TRequest, string}, Action{ApiError})" />
@@ -193,8 +180,7 @@ namespace GallaTor.Net.Http
         {
             ArgumentNullException.ThrowIfNull(apiCall);
 
-            ApiStringResponse response = await this.InternalRequestStringAsync(apiCall, onError);
-            return response;
+            return await this.InternalRequestStringAsync(apiCall, onError);
         }
 
         /// <inheritdoc cref="IApiRequests.RequestGuidAsync{TRequest}(FullApiCall{TRequest, Guid})" />
@@ -202,8 +188,7 @@ namespace GallaTor.Net.Http
         {
             ArgumentNullException.ThrowIfNull(apiCall);
 
-            ApiGuidResponse response = await this.InternalRequestGuidAsync(apiCall);
-            return response;
+            return await this.InternalRequestGuidAsync(apiCall);
         }
 
         /// <inheritdoc cref="IApiRequests.RequestGuidAsync{TRequest}(FullApiCall{TRequest, Guid}, Action{ApiError})" />
@@ -211,8 +196,7 @@ namespace GallaTor.Net.Http
         {
             ArgumentNullException.ThrowIfNull(apiCall);
 
-            ApiGuidResponse response = await this.InternalRequestGuidAsync(apiCall, onError);
-            return response;
+            return await this.InternalRequestGuidAsync(apiCall, onError);
         }
 
         /// <inheritdoc cref="IApiRequests.RequestSingleAsync{TRequest, TResponse}(FullApiCall{TRequest, TResponse})" />
@@ -221,8 +205,7 @@ namespace GallaTor.Net.Http
         {
             ArgumentNullException.ThrowIfNull(apiCall);
 
-            ApiJsonResponse<TResponse> response = await this.InternalRequestJsonAsync<TRequest, TResponse>(apiCall);
-            return response;
+            return await this.InternalRequestJsonAsync<TRequest, TResponse>(apiCall);
         }
 
         /// <inheritdoc cref="IApiRequests.RequestSingleAsync{TRequest, TResponse}(FullApiCall{TRequest, TResponse}, Action{ApiError})" />
@@ -231,8 +214,7 @@ namespace GallaTor.Net.Http
         {
             ArgumentNullException.ThrowIfNull(apiCall);
 
-            ApiJsonResponse<TResponse> response = await this.InternalRequestJsonAsync<TRequest, TResponse>(apiCall, onError);
-            return response;
+            return await this.InternalRequestJsonAsync<TRequest, TResponse>(apiCall, onError);
         }
 
         /// <inheritdoc cref="IApiRequests.RequestManyAsync{TRequest, TResponse}(FullApiCall{TRequest, TResponse})" />
@@ -243,8 +225,7 @@ namespace GallaTor.Net.Http
 
             // The type arguments are spelled out because the call carries TResponse while the
             // reply is read as a collection of it, so they cannot be inferred from the argument.
-            ApiJsonResponse<IReadOnlyCollection<TResponse>> response = await this.InternalRequestJsonAsync<TRequest, IReadOnlyCollection<TResponse>>(apiCall);
-            return response;
+            return await this.InternalRequestJsonAsync<TRequest, IReadOnlyCollection<TResponse>>(apiCall);
         }
 
         /// <inheritdoc cref="IApiRequests.RequestManyAsync{TRequest, TResponse}(FullApiCall{TRequest, TResponse}, Action{ApiError})" />
@@ -253,8 +234,7 @@ namespace GallaTor.Net.Http
         {
             ArgumentNullException.ThrowIfNull(apiCall);
 
-            ApiJsonResponse<IReadOnlyCollection<TResponse>> response = await this.InternalRequestJsonAsync<TRequest, IReadOnlyCollection<TResponse>>(apiCall, onError);
-            return response;
+            return await this.InternalRequestJsonAsync<TRequest, IReadOnlyCollection<TResponse>>(apiCall, onError);
         }
     }
 }
