@@ -19,10 +19,9 @@ public class ApiGuidResponse : BaseApiResponse
 
         // The body is read synchronously by blocking on the task, so this constructor can block
         // the calling thread.
-        var result = httpResponse.Content.ReadAsStringAsync();
         // Guid.Parse throws FormatException on an empty or malformed body; no fallback value is
         // set.
-        Data = Guid.Parse(result.Result);
+        Data = Guid.Parse(httpResponse.Content.ReadAsStringAsync().Result);
     }
 
     /// <inheritdoc cref="IApiResponse.Data" />

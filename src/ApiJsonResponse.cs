@@ -61,7 +61,6 @@ public class ApiJsonResponse<TResponse> : BaseApiResponse, IApiResponse<TRespons
 
         // Blocking on Result wraps deserialization failures in an AggregateException rather than a
         // JsonException.
-        TResponse result = content.ReadFromJsonAsync<TResponse>().Result;
-        return result;
+        return content.ReadFromJsonAsync<TResponse>().Result;
     }
 }

@@ -18,8 +18,7 @@ public class ApiStringResponse : BaseApiResponse
 
         // The whole body is read synchronously as text; an empty body gives an empty string, not
         // null.
-        var result = httpResponse.Content.ReadAsStringAsync();
-        Data = result.Result;
+        Data = httpResponse.Content.ReadAsStringAsync().Result;
     }
 
     /// <inheritdoc cref="IApiResponse.Data" />
