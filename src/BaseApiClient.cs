@@ -38,8 +38,7 @@ public abstract class BaseApiClient
 			int portServeur = httpClient.BaseAddress.Port;
 			bool isHttps = httpClient.BaseAddress.Scheme == "https";
 
-			ServerInformation serverInformation = new(adresseServeur, portServeur, isHttps);
-			return serverInformation;
+			return new ServerInformation(adresseServeur, portServeur, isHttps);
 		}
 	}
 
@@ -606,8 +605,7 @@ public abstract class BaseApiClient
 			else
 			{
 				// Lecture du flux...
-				string contenu = await request.Content.ReadAsStringAsync();
-				payloadText = contenu;
+				payloadText = await request.Content.ReadAsStringAsync();
 			}
 
 			_logger.LogDebug("Client HTTP : Envoi d'une requête {Method} à l'adresse {Uri}.\nContent : {contenu}",
