@@ -159,7 +159,7 @@ namespace GallaTor.Net.Http.Authentication.Jwt
             // base request, so renewal errors there have no handler.
             await CheckTokenAsync(apiCall, null);
 
-            return await base.RequestEmptyAsync(apiCall, null!);
+            return await base.RequestEmptyAsync(apiCall, null);
         }
 
         /// <summary>Envoie une requête POST/PUT/DELETE/... vers l'API</summary>
@@ -178,7 +178,7 @@ namespace GallaTor.Net.Http.Authentication.Jwt
 
             await CheckTokenAsync(apiCall, null);
 
-            return await base.RequestStringAsync(apiCall, null!);
+            return await base.RequestStringAsync(apiCall, null);
         }
 
         public override async Task<ApiStringResponse> RequestStringAsync(ResponseApiCall<string> apiCall, Action<ApiError>? onError)
@@ -196,7 +196,7 @@ namespace GallaTor.Net.Http.Authentication.Jwt
 
             await CheckTokenAsync(apiCall, null);
 
-            return await base.RequestGuidAsync(apiCall, null!);
+            return await base.RequestGuidAsync(apiCall, null);
         }
 
         public override async Task<ApiGuidResponse> RequestGuidAsync(ResponseApiCall<Guid> apiCall, Action<ApiError>? onError)
@@ -214,7 +214,7 @@ namespace GallaTor.Net.Http.Authentication.Jwt
 
             await CheckTokenAsync(apiCall, null);
 
-            return await base.RequestSingleAsync(apiCall, null!);
+            return await base.RequestSingleAsync(apiCall, null);
         }
 
         public override async Task<ApiJsonResponse<TResponse>> RequestSingleAsync<TResponse>(ResponseApiCall<TResponse> apiCall, Action<ApiError>? onError)
@@ -232,7 +232,7 @@ namespace GallaTor.Net.Http.Authentication.Jwt
 
             await CheckTokenAsync(apiCall, null);
 
-            return await base.RequestManyAsync(apiCall, (Action<ApiError>)null!);
+            return await base.RequestManyAsync(apiCall, null);
         }
 
         public override async Task<ApiJsonResponse<IReadOnlyCollection<TResponse>>> RequestManyAsync<TResponse>(ResponseApiCall<TResponse> apiCall, Action<ApiError>? onError)
@@ -251,7 +251,7 @@ namespace GallaTor.Net.Http.Authentication.Jwt
 
             await CheckTokenAsync(apiCall, null);
 
-            return await base.RequestEmptyAsync(apiCall, null!);
+            return await base.RequestEmptyAsync(apiCall, null);
         }
 
         /// <summary>Envoie une requête POST/PUT/DELETE/... vers l'API</summary>
@@ -270,7 +270,7 @@ namespace GallaTor.Net.Http.Authentication.Jwt
 
             await CheckTokenAsync(apiCall, null);
 
-            return await base.RequestStringAsync(apiCall, null!);
+            return await base.RequestStringAsync(apiCall, null);
         }
 
         public override async Task<ApiStringResponse> RequestStringAsync<TRequest>(FullApiCall<TRequest, string> apiCall, Action<ApiError>? onError)
@@ -288,7 +288,7 @@ namespace GallaTor.Net.Http.Authentication.Jwt
 
             await CheckTokenAsync(apiCall, null);
 
-            return await base.RequestGuidAsync(apiCall, null!);
+            return await base.RequestGuidAsync(apiCall, null);
         }
 
         public override async Task<ApiGuidResponse> RequestGuidAsync<TRequest>(FullApiCall<TRequest, Guid> apiCall, Action<ApiError>? onError)
