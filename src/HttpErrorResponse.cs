@@ -8,7 +8,7 @@ namespace GallaTor.Net.Http;
 /// </summary>
 public sealed class HttpErrorResponse
 {
-    public HttpErrorResponse(string errorMessage, List<Erreur> errors, HttpErrorType errorType, HttpStatusCode? errorStatusCode)
+    public HttpErrorResponse(string errorMessage, List<Error> errors, HttpErrorType errorType, HttpStatusCode? errorStatusCode)
     {
         ErrorMessage = errorMessage;
         Errors = errors;
@@ -41,7 +41,7 @@ public sealed class HttpErrorResponse
     /// <summary>
     /// Retourne la liste des erreurs.
     /// </summary>
-    public List<Erreur> Errors { get; init; }
+    public List<Error> Errors { get; init; }
     /// <summary>
     /// Retourne le type d’erreur.
     /// </summary>
